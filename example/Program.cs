@@ -42,8 +42,9 @@ namespace LiveFormExample
             });
             menu.Items.Add("Load", null, (s, e) =>
             {
-                using (var stream = File.OpenRead(file))
-                    panel.Restore((ArrayList) new BinaryFormatter().Deserialize(stream));
+                if (File.Exists(file))
+                    using (var stream = File.OpenRead(file))
+                        panel.Restore((ArrayList) new BinaryFormatter().Deserialize(stream));
             });
 
             Application.Run(form);

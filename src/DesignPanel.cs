@@ -61,7 +61,8 @@ namespace LiveForm
 			this.ControlHandler = contHandler;
 			this.SetStyle(ControlStyles.UserPaint
 			              | ControlStyles.AllPaintingInWmPaint
-			              | ControlStyles.DoubleBuffer, true);
+			              | ControlStyles.DoubleBuffer
+			              | ControlStyles.Selectable, true);
 			ReverseControlOrder();
 			this.Dock = DockStyle.Fill;
 			this.BringToFront();
@@ -699,6 +700,8 @@ namespace LiveForm
 				}
 			} else _mouseDownPos = mouseXy;
 			
+			foreach (ILiveFormControl element in _selectedControls.Values)
+				((LiveFormPanel)Parent).OnControlMoved(element);
 			Refresh();
 		}
 

@@ -27,6 +27,7 @@ namespace LiveForm
         /// </summary>
         public LiveFormPanel()
         {
+            InitializeComponent();
             DrawGridOverControls = true;
             _controlHandler = new ControlHandler(this);
             _controlPanel = new ControlPanel {Dock = DockStyle.Fill};
