@@ -30,7 +30,7 @@ namespace LiveForm
 		}
 		public void Restore(LiveFormPanel panel)
 		{
-			if (_myData !=null)
+			if (_myData !=null && _myData.Count != 0)
 				Restore(_myData, panel);
 			else
 				throw new System.Exception("No data to restore");
