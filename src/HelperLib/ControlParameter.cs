@@ -5,7 +5,6 @@ namespace HelperLib
     [Flags]
     public enum EControlParameterOptions
     {
-        None = 0,
         IsBrowsable = 1,
         IsReadonly = 2
     }
