@@ -236,6 +236,7 @@ namespace LiveForm
 				return;
 			}
 			
+			Focus();
 			_mouseDownPos = e.Location;
 			_watch.Start();
 			

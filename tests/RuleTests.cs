@@ -44,6 +44,12 @@ namespace LiveForm.Tests
             using (var host = new Host())
             {
                 host.Place("TextLabel", 20, 20);
+                host.Surface.Focus();
+                var grid = (ToolStripSplitButton) host.ToolbarItem("grid");
+                var box = Host.Field<ToolStripTextBox>(host.Toolbar, "tSTBGridSize");
+                grid.ShowDropDown();
+                box.Focus();
+                grid.HideDropDown();
                 var wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
                 var position = (IntPtr) ((30 << 16) | 50);
                 wndProc.Invoke(host.Surface, new object[] {Message.Create(host.Surface.Handle, 0x0201, (IntPtr) 1, position)});
