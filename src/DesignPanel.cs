@@ -101,12 +101,10 @@ namespace LiveForm
 		#region ----------------------------------------------------->	eventhandler
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			// The source rectangle uses the panel's Location as its offset although the bitmap is
-			// drawn from (0,0) of the panel, so a panel that is not at the origin shows a shifted
-			// snapshot.
+			// The bitmap is drawn from (0,0) of the panel, so its source rectangle starts there too.
 			e.Graphics.DrawImage(_backgroundBitmap,
 			                     ClientRectangle,
-			                     new Rectangle(_controlPanel.Location,_controlPanel.Size),
+			                     new Rectangle(Point.Empty,_controlPanel.Size),
 			                     GraphicsUnit.Pixel);
 			e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 			
@@ -850,6 +848,7 @@ namespace LiveForm
 				if (PanelWidth != 0 && PanelHeight != 0) {
 					// A zero width or height keeps the old snapshot, because a Bitmap cannot have
 					// a zero dimension.
+					if (_backgroundBitmap != null) _backgroundBitmap.Dispose();
 					_backgroundBitmap = new Bitmap(PanelWidth, PanelHeight);
 					_controlPanel.DrawToBitmap(_backgroundBitmap, new Rectangle(0, 0, PanelWidth, PanelHeight));
 				}

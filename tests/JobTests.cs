@@ -68,10 +68,14 @@ namespace LiveForm.Tests
                 Assert.False(host.Toolbar.Visible);
                 Assert.Null(host.Surface);
 
+                host.Panel.Padding = new Padding(40);
+                host.Panel.SetParameter("BackColor", Color.Red);
                 host.Panel.Designmode = true;
                 Assert.Equal(1, changes);
                 Assert.True(host.Toolbar.Visible);
                 Assert.True(Drawing.HasGridDots(host));
+                var snapshot = Drawing.Snapshot(host);
+                Assert.Equal(Color.Red.ToArgb(), snapshot.GetPixel(snapshot.Width - 8, snapshot.Height - 8).ToArgb());
 
                 host.Toolbar.Visible = false;
                 Assert.False(host.Panel.Designmode);
@@ -134,7 +138,9 @@ namespace LiveForm.Tests
                 var b = host.Place("TextLabel", 60, 80);
                 host.Drag(5, 5, 200, 120);
 
+                var background = Host.Field<Bitmap>(host.Surface, "_backgroundBitmap");
                 host.Drag(30, 30, 40, 50);
+                Assert.Throws<ArgumentException>(() => background.Width);
                 Assert.Equal(new Point(30, 40), a.Location);
                 Assert.Equal(new Point(70, 100), b.Location);
                 Assert.Equal(new[] {a.Name, b.Name}, moved.OrderBy(n => n));
