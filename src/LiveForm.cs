@@ -298,9 +298,8 @@ namespace LiveForm
         List<ControlParameter> props = attr.Parameters;
         foreach (ControlParameter cp in props)
         {
-          // Parameters whose old value was null are not restored, since commit ignores a null
-          // buffer anyway.
-          if (OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()] != null)
+          // A parameter whose old value was null is restored only when it has since been set.
+          if (OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()] != null || attr.getParameter(cp.Name) != null)
           {
             PropertyToMethodWrapper temp = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
             temp.Value = OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()];

@@ -339,6 +339,15 @@ namespace LiveForm.Tests
                 Dialog.AssertRan();
                 Assert.Equal("Form1", name);
                 Assert.Equal(30, host.Panel.GetParameter("Gridsize"));
+
+                Dialog.WhenShown((dialog, grid, properties) =>
+                {
+                    properties["BackgroundImage"].SetValue(grid.SelectedObject, new Bitmap(2, 2));
+                    Dialog.Button(dialog, "Cancel").PerformClick();
+                });
+                host.Key(Keys.Control | Keys.P);
+                Dialog.AssertRan();
+                Assert.Null(host.Panel.GetParameter("BackgroundImage"));
             }
         }
 
