@@ -866,6 +866,11 @@ namespace LiveForm
 				_myPropertyForm.Close();
 				_myPropertyForm.Dispose();
 			}
+			if (disposing) {
+				if (components != null) components.Dispose();
+				if (_backgroundBitmap != null) _backgroundBitmap.Dispose();
+				_controlPanel.ResumeLayout();
+			}
 
 			base.Dispose(disposing);
 		}
@@ -996,7 +1001,10 @@ namespace LiveForm
 		}
 		void PropertiesToolStripMenuItemClick(object sender, EventArgs e)
 		{
-			if (_myPropertyForm != null)_myPropertyForm.Close();
+			if (_myPropertyForm != null) {
+				_myPropertyForm.Close();
+				_myPropertyForm.Dispose();
+			}
 			// The targets come from the menu Tag. The context menu or Ctrl+P must have set it
 			// first, and it holds either controls or the panel.
 			_myPropertyForm = new propertyForm(this,(object[])_cMsMouseMenu.Tag);
@@ -1077,8 +1085,8 @@ namespace LiveForm
 		public void MoveControlsOneLayerDown()
 		{
 			foreach (Control control in _selectedControls.Values) {
-				// Stepping one layer down for the control at index 0 asks for -1.
-				_controlPanel.Controls.SetChildIndex(control,_controlPanel.Controls.GetChildIndex(control) - 1);
+				// The control at index 0 is already the lowest and stays there.
+				_controlPanel.Controls.SetChildIndex(control,Math.Max(0,_controlPanel.Controls.GetChildIndex(control) - 1));
 			}
 			Refresh();
 		}

@@ -39,8 +39,10 @@ namespace LiveForm
 		{
 			// Kept so that Restore(panel) can replay the same data later.
 			_myData = data;
-			// Existing controls are removed first so restored ones do not add to them.
+			// Existing controls are removed and disposed first so restored ones do not add to them.
+			ArrayList removed = new ArrayList(panel.Controls);
 			panel.Controls.Clear();
+			foreach (System.Windows.Forms.Control control in removed) control.Dispose();
 			//Restore form-parameters
 			foreach( SavedObject saved in _myData)
 			{
