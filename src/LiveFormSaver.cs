@@ -87,27 +87,23 @@ namespace LiveForm
 
 		private SavedObject SaveControls(LiveFormPanel panel)
 		{
-			SavedObject so = new SavedObject();
-			so.Name = "Controls";
-			so.Guid = "{379D4057-DBF2-492f-A07B-D414FD38B34B}";
-			so.Value = new ArrayList();
-
-			SavedObject controlsSavedObject = so;
+			SavedObject controlsSavedObject = new SavedObject();
+			controlsSavedObject.Name = "Controls";
+			controlsSavedObject.Guid = "{379D4057-DBF2-492f-A07B-D414FD38B34B}";
+			controlsSavedObject.Value = new ArrayList();
 			controlsSavedObject.Typ = controlsSavedObject.Value.GetType();
 			
 			// Every panel control must implement ILiveFormControl, or this cast throws.
 			foreach( ILiveFormControl control in panel.Controls )
 			{
-				SavedControl ctrl = new SavedControl();
-				ctrl.Guid = control.GUID;
-				ctrl.Name = control.Name;
-				SavedControl savedCtrl = ctrl;
+				SavedControl savedCtrl = new SavedControl();
+				savedCtrl.Guid = control.GUID;
+				savedCtrl.Name = control.Name;
 				foreach( ControlParameter param in control.Parameters)
 				{
-					SavedParameters sp  = new SavedParameters();
-					sp.Name = param.Name;
-					sp.Value= control.getParameter(param.Name);
-					SavedParameters savedParameters = sp;
+					SavedParameters savedParameters = new SavedParameters();
+					savedParameters.Name = param.Name;
+					savedParameters.Value= control.getParameter(param.Name);
 					savedCtrl.Parameters.Add( savedParameters ); 
 				}
 				((ArrayList)controlsSavedObject.Value).Add( savedCtrl );
@@ -120,19 +116,17 @@ namespace LiveForm
 			ArrayList data = new ArrayList();
 
 			//panelparameters
-			SavedObject ppSavedObj = new SavedObject();
-			ppSavedObj.Name = "ControlPanelParameters";
-			ppSavedObj.Guid = "{8B64A95E-E59E-4dd7-A86A-EB3E73E87ED7}";
-			ppSavedObj.Value = new ArrayList();
-			SavedObject pnlSavedObject = ppSavedObj;
+			SavedObject pnlSavedObject = new SavedObject();
+			pnlSavedObject.Name = "ControlPanelParameters";
+			pnlSavedObject.Guid = "{8B64A95E-E59E-4dd7-A86A-EB3E73E87ED7}";
+			pnlSavedObject.Value = new ArrayList();
 			pnlSavedObject.Typ   = pnlSavedObject.Value.GetType();
 			foreach( ControlParameter param in panel.Parameters)
 			{
-				SavedParameters spf = new SavedParameters();
-				spf.Name = param.Name;
-				spf.Value = panel.GetParameter(param.Name);
-				SavedParameters savedPArams = spf;
-				((ArrayList)pnlSavedObject.Value).Add( savedPArams );
+				SavedParameters savedParams = new SavedParameters();
+				savedParams.Name = param.Name;
+				savedParams.Value = panel.GetParameter(param.Name);
+				((ArrayList)pnlSavedObject.Value).Add( savedParams );
 			}
 			data.Add( pnlSavedObject );
 
