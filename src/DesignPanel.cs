@@ -108,8 +108,7 @@ namespace LiveForm
 			                     GraphicsUnit.Pixel);
 			e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 			
-			int
-				gridSize = (int)_controlPanel.getParameter("Gridsize");
+			int gridSize = (int)_controlPanel.getParameter("Gridsize");
 
 			// A grid size of zero or less skips the dots entirely; the same parameter is read
 			// again by both AlignOnGrid overloads.
@@ -129,24 +128,19 @@ namespace LiveForm
 				}
 			}
 
-			ILiveFormControl c;
 			Rectangle frame;
 			
 			// A control that sits in both dictionaries is drawn by neither loop, so when the frame
 			// is released it shows unselected while it is still inside the frame. This matches the
 			// toggle in OnMouseUp.
-			foreach (ILiveFormControl value in _selectedControls.Values) {//marking selected controls
-				c = value;
-				
+			foreach (ILiveFormControl c in _selectedControls.Values) {//marking selected controls
 				if (!_selectionFrameSelectedControls.ContainsKey(c.Name)) {
 					frame = new Rectangle(c.Location,c.Size);
 					e.Graphics.FillRectangle(SelectionBrush,frame);
 					e.Graphics.DrawRectangle(FramePen,frame);
 				}
 			}
-			foreach (ILiveFormControl value in _selectionFrameSelectedControls.Values) {
-				c = value;
-				
+			foreach (ILiveFormControl c in _selectionFrameSelectedControls.Values) {
 				if (!_selectedControls.ContainsKey(c.Name)) {
 					frame = new Rectangle(c.Location,c.Size);
 					e.Graphics.FillRectangle(SelectionBrush,frame);
@@ -421,14 +415,11 @@ namespace LiveForm
 			// A cut keeps the original instances and takes them off the panel, so pasting puts
 			// back the same objects under the same names.
 			_controlsToPlace.Clear();
-			ILiveFormControl control;
-			foreach (ILiveFormControl c in _selectedControls.Values) {
-				control = c;
+			foreach (ILiveFormControl control in _selectedControls.Values) {
 				_controlsToPlace.Add(control.Name, control);
 			}
 			OnControlClipboardChanged(new ControlClipboardChangedEventArgs(EControlClipboardChangedType.Cuted, new List<string>(_controlsToPlace.Keys), null));
-			foreach (ILiveFormControl c in _selectedControls.Values) {
-				control = c;
+			foreach (ILiveFormControl control in _selectedControls.Values) {
 				_controlPanel.Controls.RemoveByKey(control.Name);
 			}
 			_selectedControls.Clear();
@@ -475,21 +466,17 @@ namespace LiveForm
 		private void PlaceControls(Point xy,Size size)
 		{
 			if (_controlsToPlace.Count != 0) {
-				ILiveFormControl control, c;
+				ILiveFormControl control;
 				// The frame size is used only for a single control. A group keeps its own sizes
 				// and is moved relative to an anchor control.
 				if (size == default(Size) || _controlsToPlace.Count > 1) {
 					control = null;
-					foreach (ILiveFormControl value in _controlsToPlace.Values) {
-						c = value;
-						
+					foreach (ILiveFormControl c in _controlsToPlace.Values) {
 						if (control == null) control = c;
 						else if (control.Location.X > c.Location.X && control.Location.Y > c.Location.Y) control = c;
 					}
 					
-					foreach (ILiveFormControl value in _controlsToPlace.Values) {
-						c = value;
-						
+					foreach (ILiveFormControl c in _controlsToPlace.Values) {
 						// The anchor is added last so the others can be shifted against its old
 						// position first.
 						if (c.Name != control.Name) {
@@ -506,9 +493,7 @@ namespace LiveForm
 					}
 					
 				} else {
-					foreach (ILiveFormControl value in _controlsToPlace.Values) {
-						c = value;
-						
+					foreach (ILiveFormControl c in _controlsToPlace.Values) {
 						c.Size = size;
 						c.Location = new Point(xy.X,xy.Y);
 						
@@ -519,9 +504,7 @@ namespace LiveForm
 				MouseMode = Mode.Select;
 				_selectedControls.Clear();
 				
-				foreach (ILiveFormControl value in _controlsToPlace.Values) {
-					c = value;
-					
+				foreach (ILiveFormControl c in _controlsToPlace.Values) {
 					_selectedControls.Add(c.Name,c);
 				}
 				Debug.WriteLine(_selectedControls.Count + " selected controls");
@@ -654,8 +637,7 @@ namespace LiveForm
 
 		private void MoveControls(Point mouseXy)
 		{						
-			Point point;
-			point = default(Point);
+			Point point = default(Point);
 			Control lastControl = null;
 			bool changedMouse = false;
 			
@@ -763,10 +745,8 @@ namespace LiveForm
 
 		private void DrawSelectionFrame(MouseEventArgs e)
 		{
-			Point point;
-			point = default(Point);
-			Size size;
-			size = default(Size);
+			Point point = default(Point);
+			Size size = default(Size);
 			
 			if (_mouseDownPos.X <= e.X) {
 				point.X = _mouseDownPos.X;
