@@ -115,16 +115,14 @@ namespace LiveForm
             tSSBNewControl.DropDownItems.Clear();
             var basicControls = new List<ILiveFormControl>();
             var designControls = new List<ILiveFormControl>();
-            ILiveFormControl tmpControl;
 
             // The separator is added even when either group is empty.
             foreach (var registeredControl in panel.RegisteredControls.Values)
             {
-                tmpControl = registeredControl;
-                if (tmpControl.DesignControl)
-                    designControls.Add(tmpControl);
+                if (registeredControl.DesignControl)
+                    designControls.Add(registeredControl);
                 else
-                    basicControls.Add(tmpControl);
+                    basicControls.Add(registeredControl);
             }
             designControls.Sort(SortControls);
             basicControls.Sort(SortControls);
@@ -132,19 +130,17 @@ namespace LiveForm
             ToolStripMenuItem tmpButton;
             foreach (var registeredControl in basicControls)
             {
-                tmpControl = registeredControl;
-                tmpButton = new ToolStripMenuItem(tmpControl.VisibleName) {Tag = tmpControl.GUID};
+                tmpButton = new ToolStripMenuItem(registeredControl.VisibleName) {Tag = registeredControl.GUID};
                 tmpButton.Click += panel.NewControlClick;
-                if (tmpControl.Icon != null)
-                    tmpButton.Image = tmpControl.Icon;
+                if (registeredControl.Icon != null)
+                    tmpButton.Image = registeredControl.Icon;
                 tmpButton.ImageScaling = ToolStripItemImageScaling.None;
                 tSSBNewControl.DropDownItems.Add(tmpButton);
             }
             tSSBNewControl.DropDownItems.Add(new ToolStripSeparator());
             foreach (var registeredControl in designControls)
             {
-                tmpControl = registeredControl;
-                tmpButton = new ToolStripMenuItem(tmpControl.VisibleName) {Tag = tmpControl.GUID};
+                tmpButton = new ToolStripMenuItem(registeredControl.VisibleName) {Tag = registeredControl.GUID};
                 tmpButton.Click += panel.NewControlClick;
                 tSSBNewControl.DropDownItems.Add(tmpButton);
             }
