@@ -217,7 +217,7 @@ namespace LiveForm
       {
         PropertyEnumerators.Clear();
         propertyGrid1.Clear();
-        root = (PropertyEnumerator)null;
+        root = null;
       }
 
       Hashtable propertiesCount = new Hashtable();
@@ -244,11 +244,11 @@ namespace LiveForm
         List<ControlParameter> props = attr.Parameters;
         foreach (ControlParameter cp in props)
         {
-          PropertyToMethodWrapper temp = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
+          PropertyToMethodWrapper wrapper = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
           // Old values are captured only on the first show; later re-runs from PropertyChanged
           // must not overwrite them, or Cancel would restore the edited values.
           if (!this.initialized)
-            OldValues.Add(attr.Name + cp.Name + cp.ParameterType.ToString(), temp.Value);
+            OldValues.Add(attr.Name + cp.Name + cp.ParameterType.ToString(), wrapper.Value);
 
           if (cp.IsVisible)
           {
@@ -256,9 +256,9 @@ namespace LiveForm
             {
               // Changing the mode away from COMMIT clears the buffer, so a READONLY wrapper never
               // carries a pending value.
-              temp.Mode = (cp.IsReadonly) ? PropertyToMethodWrapper.EWrapperMode.READONLY : PropertyToMethodWrapper.EWrapperMode.COMMIT;
+              wrapper.Mode = (cp.IsReadonly) ? PropertyToMethodWrapper.EWrapperMode.READONLY : PropertyToMethodWrapper.EWrapperMode.COMMIT;
 
-              if (root == (PropertyEnumerator)null) root = propertyGrid1.AppendRootCategory(0, "Parameters");
+              if (root == null) root = propertyGrid1.AppendRootCategory(0, "Parameters");
 
               // Only a property that every selected object exposes as visible with the same name
               // and type gets a grid row; the count must equal the number of objects.
@@ -275,7 +275,7 @@ namespace LiveForm
               // A property shared by several objects but holding different values is blanked to
               // null, so the grid shows no value instead of the first object's value.
               if (PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue() != null &&
-                !((Object)PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue()).Equals(temp.Value))
+                !PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue().Equals(wrapper.Value))
               {
                 PropertyEnumerator ev = PropertyEnumerators[cp.Name + cp.ParameterType.ToString()];
                 ev.Property.Value.SetValue(null);
@@ -301,9 +301,9 @@ namespace LiveForm
           // A parameter whose old value was null is restored only when it has since been set.
           if (OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()] != null || attr.getParameter(cp.Name) != null)
           {
-            PropertyToMethodWrapper temp = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
-            temp.Value = OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()];
-            temp.commit();
+            PropertyToMethodWrapper wrapper = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
+            wrapper.Value = OldValues[attr.Name + cp.Name + cp.ParameterType.ToString()];
+            wrapper.commit();
           }
         }
       }
@@ -313,7 +313,7 @@ namespace LiveForm
 
     private void propertyGrid1_PropertyChanged(object sender, VisualHint.SmartPropertyGrid.PropertyChangedEventArgs e)
     {
-      PropertyEnumerator p = ((VisualHint.SmartPropertyGrid.PropertyEventArgs)e).PropertyEnum;
+      PropertyEnumerator p = e.PropertyEnum;
 
       // The changed row is stored under name plus full type name, the same key form as
       // Type.ToString() gives for the parameter type.
@@ -330,9 +330,9 @@ namespace LiveForm
             // their own differing values.
             if (PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue(0) != null)
             {
-              PropertyToMethodWrapper temp = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
-              temp.Value = PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue(0);
-              temp.commit();
+              PropertyToMethodWrapper wrapper = new PropertyToMethodWrapper(cp.Name, attr.getParameter, attr.setParameter, cp);
+              wrapper.Value = PropertyEnumerators[cp.Name + cp.ParameterType.ToString()].Property.Value.GetValue(0);
+              wrapper.commit();
             }
           }
         }
