@@ -236,7 +236,7 @@ namespace LiveForm
 			
 			// Index 0 is the control near the pointer, or null. Index 1 is the edge code that
 			// SetMouseCursor and ReziseControl read.
-			_rezisingControl = _controlPanel.MouseNearControlsEdge1(e.Location);
+			_rezisingControl = _controlPanel.MouseNearControlsEdgeWithControl(e.Location);
 			
 			// && binds tighter than ||, so PlaceControl goes into this branch even when there is
 			// no control under the pointer.
@@ -546,7 +546,7 @@ namespace LiveForm
 			
 			// Edge codes are bit flags: 1 is right, 2 is left, 4 is up and 8 is down. The corners
 			// are sums, such as 9 for right+down and 6 for left+up.
-			int control = (int)_rezisingControl[1];
+			int edge = (int)_rezisingControl[1];
 			ILiveFormControl rezisingControl = (ILiveFormControl)_rezisingControl[0];
 			Point position = default(Point);
 			
@@ -555,15 +555,15 @@ namespace LiveForm
 			
 			//keep aspect ratio
 			if (rezisingControl.KeepAspectRatio) {
-				if (control == 9) {//right down
+				if (edge == 9) {//right down
 					if (width.CompareTo(height) > 0) height = width;
 					else width = height;
 					
-				} else if (control == 6) {//left up
+				} else if (edge == 6) {//left up
 					if (width.CompareTo(height) < 0) height = width;
 					else width = height;
 					
-				} else if (control == 5) {//right up *-1
+				} else if (edge == 5) {//right up *-1
 					// For the right-up and left-down corners one delta is negated, so both axes
 					// grow or shrink together. Example: moving from width 10, height -4 gives
 					// height -10.
@@ -573,7 +573,7 @@ namespace LiveForm
 						width = height * -1;
 					}
 					
-				} else if (control == 10) {//left down *-1
+				} else if (edge == 10) {//left down *-1
 					if (height * -1 < width) {
 						width = height * -1;
 					} else {
@@ -584,14 +584,14 @@ namespace LiveForm
 
 			// The vertical flag is removed here so the horizontal test below sees only bits 1 and
 			// 2.
-			if (control - 8 >= 0) {//down
-				control -= 8;
+			if (edge - 8 >= 0) {//down
+				edge -= 8;
 				position.Y = rezisingControl.Location.Y;
 				rezisingControl.Height = rezisingControl.Height + height;
 				mouseXy.Y = rezisingControl.Bottom;
 				
-			} else if (control - 4 >= 0) {//up
-				control -= 4;
+			} else if (edge - 4 >= 0) {//up
+				edge -= 4;
 				// When dragging the top or left edge, the opposite edge stays fixed and the size
 				// stops at MinimumSize. The growing bottom and right edges have no such clamp.
 				if (rezisingControl.Height - height > rezisingControl.MinimumSize.Height) {
@@ -607,7 +607,7 @@ namespace LiveForm
 				position.Y = rezisingControl.Location.Y;
 			}
 			
-			if (control - 2 >= 0) {//left
+			if (edge - 2 >= 0) {//left
 				if (rezisingControl.Width - width > rezisingControl.MinimumSize.Width) {
 					position.X = rezisingControl.Location.X + width;
 					rezisingControl.Width = rezisingControl.Width - width;
@@ -617,7 +617,7 @@ namespace LiveForm
 				}
 				mouseXy.X = position.X;
 				
-			} else if (control - 1 >= 0) {//right
+			} else if (edge - 1 >= 0) {//right
 				position.X = rezisingControl.Location.X;
 				rezisingControl.Width = rezisingControl.Width + width;
 				mouseXy.X = rezisingControl.Right;

@@ -370,7 +370,7 @@ namespace LiveForm
     /// <returns></returns>
     public int MouseNearControlsEdge(Point mouseXy)
     {
-      return (int)MouseNearControlsEdge1(mouseXy)[1];
+      return (int)MouseNearControlsEdgeWithControl(mouseXy)[1];
     }
 
     /// <summary>
@@ -378,7 +378,7 @@ namespace LiveForm
     /// </summary>
     /// <param name="mouseXy"></param>
     /// <returns>ArrayList[ILiveFormControl_Object, Int_ForBorderPosition]</returns>
-    public ArrayList MouseNearControlsEdge1(Point mouseXy)
+    public ArrayList MouseNearControlsEdgeWithControl(Point mouseXy)
     {
       ILiveFormControl topControl = null;
       ArrayList alResult = new ArrayList();
